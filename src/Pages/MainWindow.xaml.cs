@@ -85,8 +85,7 @@ namespace LaminaSharp
         }
 
         /// <summary>
-        /// Auto start runs only when a viewer path resolves; the licence result is stored but not
-        /// checked on this path.
+        /// Auto start runs only with a valid licence and when a viewer path resolves.
         /// </summary>
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {         
@@ -97,13 +96,13 @@ namespace LaminaSharp
             hasValidLicense = VerifyLicense();
 
             // ppt viewer laden
-            if (LoadViewerPath() && Properties.Settings.Default.AutomaticStart == true)
+            if (LoadViewerPath() && Properties.Settings.Default.AutomaticStart == true && hasValidLicense == true)
             {
                 pptPresentationPath = Properties.Settings.Default.PresentationPath;
                 AddStatusLine("Automatischer Start: " + pptPresentationPath);
 
-                CopyPresentation();
-                StartPresentation();
+                if (CopyPresentation())
+                    StartPresentation();
             }
         }
         
@@ -183,8 +182,8 @@ namespace LaminaSharp
             if (openLaminaDialog.ShowDialog() == true)
             {
                 pptPresentationPath = openLaminaDialog.FileName;
-                CopyPresentation();
-                StartPresentation();
+                if (CopyPresentation())
+                    StartPresentation();
                 return;
             }
 
@@ -194,11 +193,10 @@ namespace LaminaSharp
 
         /// <summary>
         /// The show always runs from a copy in the temp folder under a new GUID name, keeping the
-        /// original's extension, so the viewer never holds the watched file open. On a failed copy
-        /// strPresentationPath keeps its previous value, and StartPresentation then opens that
-        /// older copy.
+        /// original's extension, so the viewer never holds the watched file open. Returns false on a
+        /// failed copy, so that the callers do not start the show.
         /// </summary>
-        private void CopyPresentation()
+        private bool CopyPresentation()
         {
             AddStatusLine("Öffne Präsentation " + pptPresentationPath);
 
@@ -211,11 +209,12 @@ namespace LaminaSharp
             catch (Exception e)
             {
                 AddStatusLine("Error: " + e.Message);
-                return;
+                return false;
             }
 
             AddStatusLine("Präsentation kopiert nach " + tmpFilename);
             strPresentationPath = tmpFilename;
+            return true;
         }
 
         private void Presentation_Close_Click(object sender, RoutedEventArgs e)
