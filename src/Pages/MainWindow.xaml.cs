@@ -41,8 +41,8 @@ namespace LaminaSharp
 
         private byte[] pptHash;
         /// <summary>
-        /// Static, so every window shares one timer; StartPresentation replaces it on each start
-        /// without disposing the old one.
+        /// Static, so every window shares one timer; StartPresentation disposes the old one and
+        /// replaces it on each start.
         /// </summary>
         private static System.Timers.Timer timer;
         private Process process;
@@ -61,6 +61,7 @@ namespace LaminaSharp
             // OnStateChanged hid when it was minimized.
             ni.Icon = new Icon(Application.GetResourceStream(new Uri("favicon.ico", UriKind.Relative)).Stream);
             ni.Visible = true;
+            Closed += (s, e) => ni.Dispose();
             ni.MouseClick += (s, e) => {
 
                 if (e.Button == MouseButtons.Left)
@@ -257,6 +258,8 @@ namespace LaminaSharp
             catch (Exception e)
             {
                 AddStatusLine("Error: " + e.Message);
+                process.Dispose();
+                process = null;
                 return;
             }
        
@@ -271,10 +274,10 @@ namespace LaminaSharp
                 return;
 
             // Read file to get initial hash
-            var md5 = MD5.Create();
+            using var md5 = MD5.Create();
             // FileShare.ReadWrite lets the hash be read while another program has the file open
             // for editing.
-            var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            using var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             var streamReader = new StreamReader(fileStream);
             pptHash = md5.ComputeHash(fileStream);
 
@@ -291,6 +294,7 @@ namespace LaminaSharp
 
             // One shot every 2.5 s; HandleTimer restarts it after each tick that finds no change,
             // giving a poll without overlapping ticks.
+            timer?.Dispose();
             timer = new Timer
             {
                 AutoReset = false,
@@ -327,8 +331,8 @@ namespace LaminaSharp
 
             try
             {
-                var md5 = MD5.Create();
-                var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+                using var md5 = MD5.Create();
+                using var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 var streamReader = new StreamReader(fileStream);
                 newHash = md5.ComputeHash(fileStream);
 
@@ -339,8 +343,8 @@ namespace LaminaSharp
             catch (Exception e)
             {
                 AddStatusLine(e.Message);
-                timerShouldRun = true;
-                timer?.Start();
+                if (timerShouldRun == true)
+                    timer?.Start();
                 return;
             }
 
@@ -360,10 +364,21 @@ namespace LaminaSharp
                 });
 
                 // Neue PPT initialisieren
-                pptHash = hash;              
-
                 var tmpFilename = Path.GetTempPath() + Guid.NewGuid().ToString() + Path.GetExtension(pptPresentationPath);
-                File.Copy(pptPresentationPath, tmpFilename, true);
+                try
+                {
+                    File.Copy(pptPresentationPath, tmpFilename, true);
+                }
+                catch (Exception e)
+                {
+                    // pptHash stays old, so the next tick sees the change again and retries the copy
+                    AddStatusLine("Error: " + e.Message);
+                    if (timerShouldRun == true)
+                        timer?.Start();
+                    return;
+                }
+
+                pptHash = hash;              
                 strPresentationPath = tmpFilename;
 
                 string strChecksum = BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
@@ -376,9 +391,8 @@ namespace LaminaSharp
                 });
                 
             }
-            else
+            else if (timerShouldRun == true)
             {
-                timerShouldRun = true;
                 timer?.Start();
             }
         }
@@ -437,12 +451,13 @@ namespace LaminaSharp
 
         /// <summary>
         /// Asks the viewer to close its main window and waits up to 2 s; if it cannot be asked or
-        /// does not exit in time, the process is killed.
+        /// does not exit in time, the process is killed. A viewer that has already exited is only
+        /// released.
         /// </summary>
         private void CloseViewer()
         {
             // close viewer
-            if (process != null)
+            if (process != null && !process.HasExited)
             {
                 var closed = process.CloseMainWindow();
                 if (!closed)
@@ -459,6 +474,8 @@ namespace LaminaSharp
                     }
                 }
             }
+            process?.Dispose();
+            process = null;
         }
 
         private void Lizenz_Click(object sender, RoutedEventArgs e)
