@@ -278,11 +278,7 @@ namespace LaminaSharp
             // FileShare.ReadWrite lets the hash be read while another program has the file open
             // for editing.
             using var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            var streamReader = new StreamReader(fileStream);
             pptHash = md5.ComputeHash(fileStream);
-
-            fileStream.Dispose();
-            md5.Dispose();
 
             string strChecksum = BitConverter.ToString(pptHash).Replace("-", "").ToLowerInvariant();
             AddStatusLine("Prüfsumme der Präsentation: " + strChecksum);
@@ -333,12 +329,7 @@ namespace LaminaSharp
             {
                 using var md5 = MD5.Create();
                 using var fileStream = File.Open(pptPresentationPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-                var streamReader = new StreamReader(fileStream);
                 newHash = md5.ComputeHash(fileStream);
-
-                fileStream.Close();
-                fileStream.Dispose();
-                md5.Dispose();
             }
             catch (Exception e)
             {
@@ -348,11 +339,9 @@ namespace LaminaSharp
                 return;
             }
 
-            var hash = newHash;
-
             // Any change in the MD5 of the original file starts the loading screen, a new temp
             // copy and a full restart of the viewer.
-            if (!hash.SequenceEqual(pptHash))
+            if (!newHash.SequenceEqual(pptHash))
             {
                 // LoadingScreen anzeigen
                 Dispatcher.Invoke(() =>
@@ -378,10 +367,10 @@ namespace LaminaSharp
                     return;
                 }
 
-                pptHash = hash;              
+                pptHash = newHash;              
                 strPresentationPath = tmpFilename;
 
-                string strChecksum = BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+                string strChecksum = BitConverter.ToString(newHash).Replace("-", "").ToLowerInvariant();
 
                 Dispatcher.Invoke(() => {
                     AddStatusLine("Prüfsumme der Präsentation: " + strChecksum);
