@@ -78,7 +78,7 @@ namespace LaminaSharp
                 LaminaSharp.Properties.Settings.Default.AutomaticStart = true;
             }
 
-            LaminaSharp.Properties.Settings.Default.PresentationPath = (string)txtPresentationPath.Text;
+            LaminaSharp.Properties.Settings.Default.PresentationPath = txtPresentationPath.Text;
             
             LaminaSharp.Properties.Settings.Default.Save();
             this.Close();
